@@ -309,6 +309,7 @@ namespace LanveNia
 						if (frmQ.myAnswer == "X")
 						{
 							this.Close();
+							return;
 						}
 						if (correct == frmQ.myAnswer)
 						{

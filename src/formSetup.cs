@@ -139,6 +139,8 @@ namespace LanveNia
 			string fileName;
 			
 			string[] files = System.IO.Directory.GetFiles(strPath,"*."+searchExt);
+			// Cleared first because setup is opened again from the main window.
+			lstExams.Items.Clear();
 
 			foreach (string file in files)
 			{

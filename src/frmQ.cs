@@ -139,6 +139,7 @@ namespace LanveNia
 			// 
 			// txtQuestion
 			// 
+			this.txtQuestion.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.txtQuestion.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular);
 			this.txtQuestion.Multiline = true;
 			this.txtQuestion.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
@@ -171,6 +172,7 @@ namespace LanveNia
 		/// Field order follows the native process-information record that CreateProcess fills, so
 		/// do not reorder these fields.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo
 		{
 			public IntPtr hProcess;
