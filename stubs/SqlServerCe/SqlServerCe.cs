@@ -8,22 +8,22 @@ namespace System.Data.SqlServerCe
 {
 	public class SqlCeConnection : IDisposable
 	{
-		internal readonly string File;
+		private readonly string file;
 		internal SqliteConnection Sqlite;
 
 		public SqlCeConnection(string connectionString)
 		{
-			File = SqlCeEngine.DataSource(connectionString);
+			file = SqlCeEngine.DataSource(connectionString);
 		}
 
 		// Like SQL Server Compact, Open makes no file: a missing database is an error.
 		public void Open()
 		{
-			if (!System.IO.File.Exists(File))
+			if (!File.Exists(file))
 			{
-				throw new SqlCeException("The database file cannot be found. [ Data Source = " + File + " ]");
+				throw new SqlCeException("The database file cannot be found. [ Data Source = " + file + " ]");
 			}
-			Sqlite = new SqliteConnection("Data Source=" + File);
+			Sqlite = new SqliteConnection("Data Source=" + file);
 			Sqlite.Open();
 		}
 
