@@ -182,6 +182,11 @@ namespace LanveNia
 			if (!File.Exists(srcDBPath))
 			{
 				frmSetup.ShowDialog();
+				// Setup closed without a rebuild leaves no database to list exams from.
+				if (!File.Exists(srcDBPath))
+				{
+					return;
+				}
 			};
 
 			using ( SqlCeConnection conn = new SqlCeConnection(connStr))	
@@ -220,6 +225,10 @@ namespace LanveNia
 			myscore = 0;
 
 			//determine the exam and process
+			if (lstExams.SelectedItem == null)
+			{
+				return;
+			}
 			setPath();
 			frmQ frmQ = new frmQ();
 			using ( SqlCeConnection conn = new SqlCeConnection(connStr))
@@ -327,6 +336,8 @@ namespace LanveNia
 						}
 					}
 					while (chkTrain.Checked);
+					sthReader.Close();
+					sthCommand.Dispose();
 				}
 				string finalMessage;
 				// Both values come from text columns. A pass mark stored as "26" converts to 26,

@@ -248,6 +248,10 @@ namespace LanveNia
 			//set path
 			setPath();
 			//get the Exam name
+			if (lstExams.SelectedItem == null)
+			{
+				return;
+			}
 			string examName=strPath+"\\"+lstExams.SelectedItem.ToString();
 			statusBar1.Text="Adding Exam";
 			DataSet dSet = new DataSet();
@@ -257,8 +261,14 @@ namespace LanveNia
 			// Without a resolver, no external DTDs or entities are fetched while the exam file is
 			// read.
 			reader.XmlResolver = null;
-			dSet.ReadXml (reader);
-			reader.Close(); 
+			try
+			{
+				dSet.ReadXml (reader);
+			}
+			finally
+			{
+				reader.Close(); 
+			}
 			
 			// The exam file must hold a detail element with name, questions and pass. Only its
 			// first row is used.

@@ -33,6 +33,9 @@ namespace LanveNia
 		[DllImport("CoreDll.dll", EntryPoint = "WaitForSingleObject")]
 		extern static int WaitForSingleObject(IntPtr Handle, int Wait);
 
+		[DllImport("CoreDll.dll", EntryPoint = "CloseHandle")]
+		extern static int CloseHandle(IntPtr Handle);
+
 		public static bool CreateProcess(string ExeName, string CmdLine, ProcessInfo pi) 
 		{
 			int Infinite = -1;
@@ -40,10 +43,13 @@ namespace LanveNia
 			if (pi == null) 
 				pi = new ProcessInfo();
 			byte[] si = new byte[128]; 
-			CreateProcess(ExeName, CmdLine, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, si, pi); 
+			if (CreateProcess(ExeName, CmdLine, IntPtr.Zero, IntPtr.Zero, 0, 0, IntPtr.Zero, IntPtr.Zero, si, pi) == 0)
+				return false;
 			// Blocks the UI thread until the browser process exits, because -1 means wait forever.
 			// The form stays open and unresponsive meanwhile.
 			WaitForSingleObject(pi.hProcess, Infinite); 
+			CloseHandle(pi.hThread);
+			CloseHandle(pi.hProcess);
 			return true;
 		}
 

@@ -1,6 +1,6 @@
-/* Stand-in for the handheld's CoreDll.dll: only the two calls that frmQ's image button makes.
+/* Stand-in for the handheld's CoreDll.dll: only the calls that frmQ's image button makes.
    CreateProcess starts imageName, found on PATH, with cmdLine as its one argument;
-   WaitForSingleObject waits until that process has ended. */
+   WaitForSingleObject waits until that process has ended; CloseHandle has nothing left to release. */
 #include <spawn.h>
 #include <stdint.h>
 #include <sys/types.h>
@@ -34,4 +34,10 @@ int WaitForSingleObject(intptr_t handle, int wait)
 	int status;
 	waitpid((pid_t)handle, &status, 0);
 	return 0;
+}
+
+/* A handle here is a process id, and waitpid has already released the process, so nothing is left to free. */
+int CloseHandle(intptr_t handle)
+{
+	return 1;
 }

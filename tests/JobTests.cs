@@ -86,6 +86,15 @@ namespace LanveNia.Tests
 		[Fact]
 		public void StartWithoutDatabaseOpensSetupThenListsTheExams()
 		{
+			// Setup closed without a rebuild: the main window opens with no exams, and GO asks nothing.
+			using (Dialogs dialogs = new Dialogs(Setup(false)))
+			{
+				FormExam empty = ShowMain();
+				Assert.Equal(0, dialogs.Unanswered);
+				Assert.Empty(Items(Field<ListBox>(empty, "lstExams")));
+				Click(empty, "btnGO");
+				Assert.Empty(dialogs.Messages);
+			}
 			FormExam main = StartWithSample();
 			ListBox exams = Field<ListBox>(main, "lstExams");
 			Assert.Equal(new[] { "Tech Sample" }, Items(exams));
@@ -131,6 +140,15 @@ namespace LanveNia.Tests
 			Assert.Equal(new[] { "T1|3", "T2|2", "T3|3" }, Rows("SELECT * FROM eStructure WHERE ExamName = @p0", "Element HighQ", "Tech Sample"));
 			Assert.Equal(8, Rows("SELECT * FROM QPool", "Element").Length);
 			Assert.Equal(new[] { "B|fig1" }, Rows("SELECT * FROM QPool WHERE Element = @p0 AND Qnumber = @p1", "Correct Image", "T2", "02"));
+			// With no exam file beside the program, Add Exam adds nothing.
+			string tech = Path.Combine(Folder, "tech.xml");
+			formSetup setup = new formSetup();
+			shown.Add(setup);
+			File.Move(tech, tech + ".away");
+			try { setup.Show(); }
+			finally { File.Move(tech + ".away", tech); }
+			Click(setup, "btnGO");
+			Assert.Single(Rows("SELECT * FROM Exams", "ExamName"));
 		}
 
 		[Fact]
