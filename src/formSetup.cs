@@ -245,13 +245,13 @@ namespace LanveNia
 		// this populates the database
 		private void btnGO_Click_1(object sender, System.EventArgs e)
 		{
-			//set path
-			setPath();
-			//get the Exam name
 			if (lstExams.SelectedItem == null)
 			{
 				return;
 			}
+			//set path
+			setPath();
+			//get the Exam name
 			string examName=strPath+"\\"+lstExams.SelectedItem.ToString();
 			statusBar1.Text="Adding Exam";
 			DataSet dSet = new DataSet();

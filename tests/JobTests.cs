@@ -19,6 +19,7 @@ namespace LanveNia.Tests
 		static readonly string Folder = Path.GetDirectoryName(typeof(FormExam).Assembly.Location);
 		static readonly string Db = Path.Combine(Folder, "FENVANIA.sdf");
 		static readonly string Second = Path.Combine(Folder, "second.xml");
+		static readonly string Tech = Path.Combine(Folder, "tech.xml");
 		readonly List<Form> shown = new List<Form>();
 
 		public JobTests()
@@ -141,12 +142,11 @@ namespace LanveNia.Tests
 			Assert.Equal(8, Rows("SELECT * FROM QPool", "Element").Length);
 			Assert.Equal(new[] { "B|fig1" }, Rows("SELECT * FROM QPool WHERE Element = @p0 AND Qnumber = @p1", "Correct Image", "T2", "02"));
 			// With no exam file beside the program, Add Exam adds nothing.
-			string tech = Path.Combine(Folder, "tech.xml");
 			formSetup setup = new formSetup();
 			shown.Add(setup);
-			File.Move(tech, tech + ".away");
+			File.Move(Tech, Tech + ".away");
 			try { setup.Show(); }
-			finally { File.Move(tech + ".away", tech); }
+			finally { File.Move(Tech + ".away", Tech); }
 			Click(setup, "btnGO");
 			Assert.Single(Rows("SELECT * FROM Exams", "ExamName"));
 		}
@@ -155,7 +155,7 @@ namespace LanveNia.Tests
 		public void SetupFromTheMainWindowAddsAnExamToItsList()
 		{
 			FormExam main = StartWithSample();
-			File.WriteAllText(Second, File.ReadAllText(Path.Combine(Folder, "tech.xml")).Replace("Tech Sample", "Second"));
+			File.WriteAllText(Second, File.ReadAllText(Tech).Replace("Tech Sample", "Second"));
 			using (Dialogs dialogs = new Dialogs(Setup(false, "second.xml")))
 			{
 				Click(main, "btnSetup");
@@ -170,7 +170,7 @@ namespace LanveNia.Tests
 		static Dictionary<string, string> Correct()
 		{
 			DataSet exam = new DataSet();
-			exam.ReadXml(Path.Combine(Folder, "tech.xml"));
+			exam.ReadXml(Tech);
 			return exam.Tables["source"].Select().ToDictionary(row => row["element"] + " " + row["number"], row => row["correct"].ToString());
 		}
 
