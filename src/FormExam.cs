@@ -235,50 +235,46 @@ namespace LanveNia
 			{ 
 				conn.Open();
 				// Set up SQL call
-				string structSQL="SELECT * from Exams WHERE ExamName=@ExamName";
+				string examSQL="SELECT * from Exams WHERE ExamName=@ExamName";
+				SqlCeCommand examCommand	= new SqlCeCommand(examSQL,	conn);
+				examCommand.CommandType = CommandType.Text;
+				examCommand.Parameters.AddWithValue("@ExamName", lstExams.SelectedItem.ToString());
+				SqlCeDataReader examReader = examCommand.ExecuteReader();
+				// Only the first Exams row with this name is read. iPass and iQuestions stay as
+				// text.
+				examReader.Read();
+				// get variables whilst we are here
+				string iPass=examReader["iPass"].ToString();
+				string	iQuestions=examReader["iQuestions"].ToString();
+				examReader.Close();
+
+				// next we need to iterate through the eStructure where the ExamName = whatever we need
+				string structSQL="SELECT * FROM eStructure WHERE ExamName=@ExamName";
 				SqlCeCommand structCommand	= new SqlCeCommand(structSQL,	conn);
 				structCommand.CommandType = CommandType.Text;
 				structCommand.Parameters.AddWithValue("@ExamName", lstExams.SelectedItem.ToString());
-				SqlCeDataReader structReader = null;
-				structReader = structCommand.ExecuteReader();
-				// Only the first Exams row with this name is read. iPass and iQuestions stay as
-				// text.
-				structReader.Read();
-				// get variables whilst we are here
-				string iPass=structReader["iPass"].ToString();
-				string	iQuestions=structReader["iQuestions"].ToString();
-				structReader["ExamName"].ToString();
-				structReader.Close();
-
-				// next we need to iterate through the eStructure where the ExamName = whatever we need
-				string structSQL2="SELECT * FROM eStructure WHERE ExamName=@ExamName";
-				SqlCeCommand structCommand2	= new SqlCeCommand(structSQL2,	conn);
-				structCommand2.CommandType = CommandType.Text;
-				structCommand2.Parameters.AddWithValue("@ExamName", lstExams.SelectedItem.ToString());
-				SqlCeDataReader structReader2 = null;
-				structReader2 = structCommand2.ExecuteReader();
+				SqlCeDataReader structReader = structCommand.ExecuteReader();
 				//execute the pick and show routines for each row read
-				while (structReader2.Read())
+				while (structReader.Read())
 				{
 					counter++;
 					// this line is needed to randomize the first number 
-					theQ=getRandom(Convert.ToInt16(structReader2["HighQ"].ToString()));
-					string sqlSTH="SELECT * FROM QPool WHERE Element=@Element AND QNumber=@QNumber";
-					SqlCeCommand sthCommand	= new SqlCeCommand(sqlSTH,	conn);
-					sthCommand.CommandType = CommandType.Text;
-					sthCommand.Parameters.AddWithValue("@Element", structReader2["Element"].ToString());
-					sthCommand.Parameters.AddWithValue("@QNumber", theQ);
-					SqlCeDataReader sthReader = null;
-					sthReader = sthCommand.ExecuteReader();
-					// get back the STH row
-					sthReader.Read();
-					frmQ.Text=sthReader["Element"]+" "+sthReader["Qnumber"];
-					frmQ.txtQuestion.Text=(sthReader["stem"] + crlf + crlf + "A. " + sthReader["distrA"] + crlf + crlf + "B. " + sthReader["distrB"] + crlf + crlf + "C. " + sthReader["distrC"] + crlf + crlf + "D. " + sthReader["distrD"]);
+					theQ=getRandom(Convert.ToInt16(structReader["HighQ"].ToString()));
+					string questionSQL="SELECT * FROM QPool WHERE Element=@Element AND QNumber=@QNumber";
+					SqlCeCommand questionCommand	= new SqlCeCommand(questionSQL,	conn);
+					questionCommand.CommandType = CommandType.Text;
+					questionCommand.Parameters.AddWithValue("@Element", structReader["Element"].ToString());
+					questionCommand.Parameters.AddWithValue("@QNumber", theQ);
+					SqlCeDataReader questionReader = questionCommand.ExecuteReader();
+					// get back the question row
+					questionReader.Read();
+					frmQ.Text=questionReader["Element"]+" "+questionReader["Qnumber"];
+					frmQ.txtQuestion.Text=(questionReader["stem"] + crlf + crlf + "A. " + questionReader["distrA"] + crlf + crlf + "B. " + questionReader["distrB"] + crlf + crlf + "C. " + questionReader["distrC"] + crlf + crlf + "D. " + questionReader["distrD"]);
 					// An image name of two characters or fewer counts as no image. Otherwise a
 					// .bmp of that name is expected in the application folder.
-					if (sthReader["Image"].ToString().Length>2)
+					if (questionReader["Image"].ToString().Length>2)
 					{
-						frmQ.imageFile=strPath+"\\"+sthReader["Image"].ToString()+".bmp";
+						frmQ.imageFile=strPath+"\\"+questionReader["Image"].ToString()+".bmp";
 						frmQ.btnImage.Visible=true;
 						frmQ.btnImage.Enabled=true;
 					}
@@ -297,23 +293,23 @@ namespace LanveNia
 						// SHOW THE QUESTION
 						frmQ.ShowDialog(); 
 						// SHOW THE CORRECT ANSWER
-						string correct = sthReader["correct"].ToString();
-						textBox1.Text = "The correct Q&A is"+crlf+sthReader["stem"].ToString()+crlf;
+						string correct = questionReader["correct"].ToString();
+						textBox1.Text = "The correct Q&A is"+crlf+questionReader["stem"].ToString()+crlf;
 						if (correct == "A")
 						{
-							textBox1.Text = textBox1.Text+correct+": " +sthReader["distrA"];
+							textBox1.Text = textBox1.Text+correct+": " +questionReader["distrA"];
 						}
 						if (correct == "B")
 						{
-							textBox1.Text = textBox1.Text+correct+": " +sthReader["distrB"];
+							textBox1.Text = textBox1.Text+correct+": " +questionReader["distrB"];
 						}
 						if (correct == "C")
 						{
-							textBox1.Text = textBox1.Text+correct+": " +sthReader["distrC"];
+							textBox1.Text = textBox1.Text+correct+": " +questionReader["distrC"];
 						}
 						if (correct == "D")
 						{
-							textBox1.Text = textBox1.Text+correct+": " +sthReader["distrD"];
+							textBox1.Text = textBox1.Text+correct+": " +questionReader["distrD"];
 						}
 						if (frmQ.myAnswer == "X")
 						{
@@ -336,8 +332,8 @@ namespace LanveNia
 						}
 					}
 					while (chkTrain.Checked);
-					sthReader.Close();
-					sthCommand.Dispose();
+					questionReader.Close();
+					questionCommand.Dispose();
 				}
 				string finalMessage;
 				// Both values come from text columns. A pass mark stored as "26" converts to 26,
@@ -351,8 +347,8 @@ namespace LanveNia
 					finalMessage="Sorry, you must get\n"+iPass+" out of "+iQuestions+"\ncorrect to pass.\nKeep trying.";
 				}
 				MessageBox.Show(finalMessage);
-				structReader2.Close();
-				structReader2.Dispose();
+				structReader.Close();
+				structReader.Dispose();
 				conn.Close();
 				conn.Dispose();
 			}
