@@ -165,7 +165,6 @@ namespace LanveNia
 		/// </summary>
 		private void setPath()
 		{
-			strPath=null;
 			// set the main path
 			strPath=System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 			// get a path for the database file
@@ -187,7 +186,7 @@ namespace LanveNia
 				{
 					return;
 				}
-			};
+			}
 
 			using ( SqlCeConnection conn = new SqlCeConnection(connStr))	
 			{ 
@@ -336,9 +335,9 @@ namespace LanveNia
 					questionCommand.Dispose();
 				}
 				string finalMessage;
-				// Both values come from text columns. A pass mark stored as "26" converts to 26,
+				// iPass comes from a text column. A pass mark stored as "26" converts to 26,
 				// and the pass rule is score at or above it.
-				if(Convert.ToInt16(myscore)>=Convert.ToInt16(iPass))
+				if(myscore>=Convert.ToInt16(iPass))
 				{
 					finalMessage="Congratulations!!!\nYou Passed.";
 				}
@@ -374,11 +373,9 @@ namespace LanveNia
 		}
 		public void showScore(int correct, int counter, string qst)
 		{
-			double d_count = (double)correct;
-			double d_correct = (double)counter;
 			// The percentage is of questions asked so far, not of the whole exam: 3 right out of 4
 			// asked gives 75%. The qst value is only shown, never used in the sum.
-			double percent = 100.00 * (d_count/d_correct);
+			double percent = 100.00 * ((double)correct/counter);
 			statusBar1.Text = correct.ToString()+"/"+counter.ToString()+" out of "+qst+" = "+percent.ToString("F0")+"%";		
 		}
 

@@ -170,7 +170,7 @@ namespace LanveNia
 				// Deleting first is required because CreateDatabase throws when the file already
 				// exists.
 				File.Delete(srcDBPath); /* remove existing database if any*/
-			};
+			}
 			using (SqlCeEngine engine = new SqlCeEngine(connStr))
 			{
 				engine.CreateDatabase(); // creates empty db ver 2.0
@@ -197,7 +197,7 @@ namespace LanveNia
 			try
 			{
 				cmd = new SqlCeCommand(ddlCmdStr, conn);
-				cmd.CommandType=CommandType.Text;;
+				cmd.CommandType=CommandType.Text;
 				cmd.ExecuteNonQuery();
 			}
 			catch (SqlCeException E)
