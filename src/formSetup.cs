@@ -251,12 +251,12 @@ namespace LanveNia
 			}
 			//set path
 			setPath();
-			//get the Exam name
-			string examName=strPath+"\\"+lstExams.SelectedItem.ToString();
+			//get the exam file's path
+			string examPath=strPath+"\\"+lstExams.SelectedItem.ToString();
 			statusBar1.Text="Adding Exam";
 			DataSet dSet = new DataSet();
 			Cursor.Current = Cursors.WaitCursor;
-			FileStream fsr = new FileStream(examName, FileMode.Open, FileAccess.Read);
+			FileStream fsr = new FileStream(examPath, FileMode.Open, FileAccess.Read);
 			XmlTextReader reader = new XmlTextReader(fsr);
 			// Without a resolver, no external DTDs or entities are fetched while the exam file is
 			// read.

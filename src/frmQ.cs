@@ -194,9 +194,9 @@ namespace LanveNia
 			// Reset first so that an image click, or any button not matched below, leaves myAnswer
 			// empty.
 			myAnswer = "";
-				if (e.Button.Equals(this.btnExit)) {
-					myAnswer = "X";
-				}
+			if (e.Button.Equals(this.btnExit)) {
+				myAnswer = "X";
+			}
 			if (e.Button.Equals(this.answerA)) {
 				myAnswer = "A";
 			}
